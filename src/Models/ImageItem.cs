@@ -60,6 +60,11 @@ namespace Rando.Models
         /// Name (from metadata or file name) for display
         /// </summary>
         public string DisplayName => Metadata != null ? Metadata.Name : Path.GetFileName(FilePath);
+
+        /// <summary>
+        /// File name with extension, without the folder
+        /// </summary>
+        public string FileName => Path.GetFileName(FilePath);
         
         /// <summary>
         /// Parent folder name for display

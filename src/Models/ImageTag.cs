@@ -11,6 +11,13 @@ namespace Rando.Models
         public Guid TagId { get; set; }
         public DateTime CreatedAt { get; set; }
 
+        /// <summary>
+        /// For System.Text.Json, which cannot bind the nullable createdAt below to CreatedAt.
+        /// </summary>
+        public ImageTag() : this(string.Empty, string.Empty, Guid.Empty)
+        {
+        }
+
         public ImageTag(string imagePathHash, string imagePath, Guid tagId, DateTime? createdAt = null)
         {
             ImagePathHash = imagePathHash;

@@ -2,12 +2,6 @@ using System.Windows;
 
 namespace Rando.Views
 {
-    public enum FolderSelectionOption
-    {
-        Replace,
-        Add
-    }
-
     public partial class FolderSelectionModal : Window
     {
         /// <summary>

@@ -16,10 +16,11 @@ public partial class TaggedFilesWindow : Window
     public TaggedFilesWindow(Guid tagId, string tagName)
     {
         InitializeComponent();
-        // The window is its own binding source, exposing TagName to the XAML.
-        DataContext = this;
         _tagId = tagId;
         TagName = tagName;
+        // The window is its own binding source, exposing TagName to the XAML. TagName raises no
+        // change, so it is set before the bindings read it.
+        DataContext = this;
         _tagManager = TagManager.Instance;
         
         LoadFiles();
