@@ -153,6 +153,20 @@ public partial class MainWindow : Window
         preferencesWindow.ShowDialog();
     }
 
+    private void SlideshowPreferencesMenuItem_Click(object sender, RoutedEventArgs e)
+    {
+        // The view saves on its Close button, which closes this window.
+        new Window
+        {
+            Title = "Slideshow Preferences",
+            Content = new Views.SlideshowPreferencesView(),
+            Owner = this,
+            Width = 420,
+            SizeToContent = SizeToContent.Height,
+            WindowStartupLocation = WindowStartupLocation.CenterOwner
+        }.ShowDialog();
+    }
+
     private void ManageTagsMenuItem_Click(object sender, RoutedEventArgs e)
     {
         var tagManagementWindow = new Views.TagManagementWindow
@@ -330,6 +344,16 @@ public partial class MainWindow : Window
     private void DownloadButton_Click(object sender, RoutedEventArgs e)
     {
         PreviewManager.OpenDownloadPage();
+    }
+
+    private void ImageListBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+    {
+        // SelectedItems cannot be bound, so the view model gets a copy on every change.
+        if (DataContext is MainViewModel vm)
+        {
+            vm.SelectedImages.Clear();
+            vm.SelectedImages.AddRange(ImageListBox.SelectedItems.Cast<Models.ImageItem>());
+        }
     }
 
     private void ListBox_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)

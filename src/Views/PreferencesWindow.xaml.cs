@@ -242,6 +242,8 @@ public partial class PreferencesWindow : Window, INotifyPropertyChanged
         settings.HideOnClose = HideOnCloseCheckBox.IsChecked ?? true;
         settings.RememberLastFolder = RememberLastFolderCheckBox.IsChecked ?? true;
         settings.AutoLoadOnStartup = AutoLoadOnStartupCheckBox.IsChecked ?? false;
+        // The thumbnail tiles take their size from here.
+        settings.ThumbnailSize = ThumbnailSizeSlider.Value;
         
         // Add on a key that already exists appends the new value to the old one, comma-separated,
         // so the key is removed first. Remove is a no-op when the key is absent, e.g. on first
