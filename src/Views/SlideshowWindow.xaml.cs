@@ -253,7 +253,8 @@ public partial class SlideshowWindow : Window
         base.OnInitialized(e);
         
         // Subscribes only if DataContext is already set here. The handler applies IsFullScreen
-        // changes made through the view model, and skips them when the window already matches.
+        // changes made through the view model, and skips them when the window already matches;
+        // it also resets the pan and runs the fade for each new image.
         if (ViewModel != null)
         {
             ViewModel.PropertyChanged += (s, args) =>
@@ -269,6 +270,17 @@ public partial class SlideshowWindow : Window
                     {
                         this.WindowState = WindowState.Normal;
                         this.WindowStyle = WindowStyle.SingleBorderWindow;
+                    }
+                }
+                else if (args.PropertyName == nameof(ViewModel.CurrentImageSource))
+                {
+                    // Each new image starts unpanned, and fades in while transitions are on.
+                    ImageTranslateTransform.X = 0;
+                    ImageTranslateTransform.Y = 0;
+                    if (ViewModel.Settings.EnableTransitions)
+                    {
+                        MainImage.BeginAnimation(OpacityProperty,
+                            new DoubleAnimation(0, 1, TimeSpan.FromSeconds(ViewModel.Settings.TransitionDuration)));
                     }
                 }
             };
