@@ -31,11 +31,11 @@ public partial class SlideshowWindow : Window
     {
         _hideControlsTimer = new DispatcherTimer
         {
-            Interval = TimeSpan.FromSeconds(3)
+            Interval = TimeSpan.FromSeconds(ViewModel.Settings.ControlHideDelay)
         };
         
         // Fires once per idle period: the tick stops the timer, and Window_MouseMove restarts it,
-        // so controls hide 3 seconds after the last mouse movement.
+        // so controls hide ControlHideDelay seconds after the last mouse movement.
         _hideControlsTimer.Tick += (s, e) =>
         {
             if (ViewModel != null)
@@ -196,7 +196,7 @@ public partial class SlideshowWindow : Window
         if (ViewModel != null)
         {
             ViewModel.ShowControls = true;
-            // Stop then Start restarts the 3-second interval from zero on each movement.
+            // Stop then Start restarts the interval from zero on each movement.
             _hideControlsTimer?.Stop();
             _hideControlsTimer?.Start();
         }
