@@ -185,11 +185,11 @@ namespace Rando.ViewModels
         [RelayCommand]
         private void StartSlideshow()
         {
-            IEnumerable<ImageItem> images = SlideshowSettings.Load().ImageSource == SlideshowImageSource.SelectedSubset
-                ? SelectedImages
-                : DisplayedImages;
             var slideshowWindow = new SlideshowWindow();
             var viewModel = (SlideshowViewModel)slideshowWindow.DataContext;
+            IEnumerable<ImageItem> images = viewModel.Settings.ImageSource == SlideshowImageSource.SelectedSubset
+                ? SelectedImages
+                : DisplayedImages;
 
             var options = new SlideshowStartOptions
             {
