@@ -185,10 +185,45 @@ public partial class SlideshowWindow : Window
                     viewModel.CycleImageScalingCommand?.Execute(null);
                 }
                 break;
+
+            // Any other key runs the action bound to it, with the modifiers held, in Preferences.
+            default:
+                // With Alt held the key arrives as Key.System and the real key is in SystemKey. A
+                // shortcut cleared to None matches no key.
+                var key = e.Key == Key.System ? e.SystemKey : e.Key;
+                var bound = viewModel.Settings.KeyBindings.FirstOrDefault(kvp => key != Key.None &&
+                    kvp.Value.Key == key && kvp.Value.Modifiers == e.KeyboardDevice.Modifiers);
+                if (bound.Value != null)
+                {
+                    RunAction(bound.Key, viewModel);
+                }
+                break;
         }
         
-        // Every key is marked handled, including keys not matched above.
+        // Every key is marked handled, including keys that neither a case nor a binding matches.
         e.Handled = true;
+    }
+
+    /// <summary>
+    /// Runs what the action's fixed key in Window_KeyDown runs.
+    /// </summary>
+    private void RunAction(SlideshowAction action, SlideshowViewModel viewModel)
+    {
+        switch (action)
+        {
+            case SlideshowAction.ToggleFullScreen: ToggleFullScreen(); break;
+            case SlideshowAction.StartStop: viewModel.TogglePlayPauseCommand.Execute(null); break;
+            case SlideshowAction.NextImage: viewModel.NextImageCommand.Execute(null); break;
+            case SlideshowAction.PreviousImage: viewModel.PreviousImageCommand.Execute(null); break;
+            case SlideshowAction.IncreaseInterval: viewModel.IncreaseDurationCommand.Execute(null); break;
+            case SlideshowAction.DecreaseInterval: viewModel.DecreaseDurationCommand.Execute(null); break;
+            case SlideshowAction.ToggleSortMode: viewModel.ToggleSortModeCommand.Execute(null); break;
+            case SlideshowAction.ToggleTransitions: viewModel.ToggleTransitionsCommand.Execute(null); break;
+            case SlideshowAction.ZoomIn: viewModel.ZoomInCommand.Execute(null); break;
+            case SlideshowAction.ZoomOut: viewModel.ZoomOutCommand.Execute(null); break;
+            case SlideshowAction.ResetZoom: viewModel.ResetZoomCommand.Execute(null); break;
+            case SlideshowAction.Exit: Close(); break;
+        }
     }
     
     private void Window_MouseMove(object sender, MouseEventArgs e)
