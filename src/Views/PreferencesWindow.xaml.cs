@@ -162,6 +162,7 @@ public partial class PreferencesWindow : Window, INotifyPropertyChanged
                     // Clear the conflicting binding
                     existingBinding.Binding = new ShortcutBinding(Key.None, ModifierKeys.None);
                     existingBinding.Shortcut = "None";
+                    SlideshowSettings.KeyBindings[existingBinding.ActionType] = existingBinding.Binding;
                 }
 
                 // Update the binding
@@ -215,6 +216,7 @@ public partial class PreferencesWindow : Window, INotifyPropertyChanged
             DurationSlider.Value = SlideshowSettings.DefaultDuration;
             TransitionSlider.Value = SlideshowSettings.TransitionDuration;
             HideDelaySlider.Value = SlideshowSettings.ControlHideDelay;
+            OpacitySlider.Value = SlideshowSettings.ControlOpacity;
             SetComboBoxSelection(ScalingCombo, SlideshowSettings.ImageScaling.ToString());
             SetComboBoxSelection(FileDisplayCombo, SlideshowSettings.FileDisplayFormat.ToString());
         }
