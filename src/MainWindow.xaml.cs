@@ -116,7 +116,7 @@ public partial class MainWindow : Window
     protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
     {
         // Set before anything else so that hiding the window does not write position or size while
-        // it closes.
+        // it closes; cleared again when the window is only hidden to the tray.
         _isClosing = true;
         
         // Another handler may already have cancelled the close; in that case the window is left as
@@ -128,6 +128,7 @@ public partial class MainWindow : Window
             e.Cancel = true;
             Hide();
             ShowInTaskbar = false;
+            _isClosing = false;
             
             // Show notification that app is still running
             if (Application.Current is App app)
