@@ -103,8 +103,11 @@ namespace Rando.Controls
                     if (menuItem.Icon != null)
                     {
                         // The icon is moved into the header panel so the check mark sits beside
-                        // the colour dot; the menu item keeps the same object as its Icon.
-                        itemPanel.Children.Add((UIElement)menuItem.Icon);
+                        // the colour dot; it is taken off the menu item first, as an element has
+                        // only one logical parent.
+                        var icon = (UIElement)menuItem.Icon;
+                        menuItem.Icon = null;
+                        itemPanel.Children.Add(icon);
                     }
                     
                     var colorIndicator = new System.Windows.Shapes.Ellipse
