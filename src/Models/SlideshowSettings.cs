@@ -91,8 +91,8 @@ namespace Rando.Models
                 { SlideshowAction.PreviousImage, new ShortcutBinding(System.Windows.Input.Key.Left, System.Windows.Input.ModifierKeys.None) },
                 
                 // Speed control
-                { SlideshowAction.IncreaseInterval, new ShortcutBinding(System.Windows.Input.Key.OemPlus, System.Windows.Input.ModifierKeys.Control) },
-                { SlideshowAction.DecreaseInterval, new ShortcutBinding(System.Windows.Input.Key.OemMinus, System.Windows.Input.ModifierKeys.Control) },
+                { SlideshowAction.IncreaseInterval, new ShortcutBinding(System.Windows.Input.Key.OemPlus, System.Windows.Input.ModifierKeys.None) },
+                { SlideshowAction.DecreaseInterval, new ShortcutBinding(System.Windows.Input.Key.OemMinus, System.Windows.Input.ModifierKeys.None) },
                 
                 // Settings
                 { SlideshowAction.ToggleSortMode, new ShortcutBinding(System.Windows.Input.Key.R, System.Windows.Input.ModifierKeys.None) },
@@ -100,7 +100,7 @@ namespace Rando.Models
                 
                 // Zoom control
                 { SlideshowAction.ZoomIn, new ShortcutBinding(System.Windows.Input.Key.OemPlus, System.Windows.Input.ModifierKeys.Control) },
-                { SlideshowAction.ZoomOut, new ShortcutBinding(System.Windows.Input.Key.OemMinus, System.Windows.Input.ModifierKeys.None) },
+                { SlideshowAction.ZoomOut, new ShortcutBinding(System.Windows.Input.Key.OemMinus, System.Windows.Input.ModifierKeys.Control) },
                 { SlideshowAction.ResetZoom, new ShortcutBinding(System.Windows.Input.Key.D0, System.Windows.Input.ModifierKeys.Control) },
                 
                 // Exit
