@@ -69,10 +69,11 @@ namespace Rando.Views
         public TagManagementWindow()
         {
             InitializeComponent();
-            DataContext = this;
 
             _tagManager = TagManager.Instance;
             _tagManager.PropertyChanged += TagManager_PropertyChanged;
+            // Set last, so the bindings first read the list once the tag manager is there.
+            DataContext = this;
         }
 
         /// <summary>
