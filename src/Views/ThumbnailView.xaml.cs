@@ -30,6 +30,7 @@ namespace Rando.Views
 
         private ImageItem? _imageItem;
         private double _requestedSize;
+        private int _loadCount;
 
         public ThumbnailView()
         {
@@ -95,8 +96,9 @@ namespace Rando.Views
         /// </summary>
         private async void LoadThumbnail()
         {
-            // Remember which item this load is for, so a later change can be detected after the
-            // await.
+            // Numbered, so that after the await a later load for another item or size can be
+            // detected.
+            var load = ++_loadCount;
             _imageItem = ImageItem;
 
             if (_imageItem == null)
@@ -129,8 +131,8 @@ namespace Rando.Views
                 // The tile may have been given a different item or size while this awaits.
                 var thumbnail = await _thumbnailCache.GetThumbnailAsync(_imageItem, size);
 
-                // Verify that the item hasn't changed while loading
-                if (_imageItem == ImageItem && thumbnail != null)
+                // Verify that no later load has started while loading
+                if (load == _loadCount && thumbnail != null)
                 {
                     ThumbnailImage.Source = thumbnail;
                     PlaceholderIcon.Visibility = Visibility.Collapsed;
