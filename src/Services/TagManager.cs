@@ -333,6 +333,10 @@ namespace Rando.Services
                 // leaves the current tags in memory.
                 using var doc = JsonDocument.Parse(json);
                 var root = doc.RootElement;
+                // Both lists are read before anything is cleared too, so lists of the wrong shape
+                // leave the current tags in memory.
+                var importedTags = root.TryGetProperty("Tags", out var tagsElement) ? JsonSerializer.Deserialize<List<Tag>>(tagsElement.GetRawText()) ?? new List<Tag>() : null;
+                var importedImageTags = root.TryGetProperty("ImageTags", out var imageTagsElement) ? JsonSerializer.Deserialize<List<ImageTag>>(imageTagsElement.GetRawText()) ?? new List<ImageTag>() : null;
                 
                 // Clear existing if not merging
                 if (!merge)
@@ -344,9 +348,8 @@ namespace Rando.Services
                 }
                 
                 // Import tags
-                if (root.TryGetProperty("Tags", out var tagsElement))
+                if (importedTags != null)
                 {
-                    var importedTags = JsonSerializer.Deserialize<List<Tag>>(tagsElement.GetRawText()) ?? new List<Tag>();
                     // When Ids collide, the existing tag is kept and the imported one is skipped,
                     // even if its name or colour differs.
                     foreach (var tag in importedTags)
@@ -360,9 +363,8 @@ namespace Rando.Services
                 }
                 
                 // Import image tags
-                if (root.TryGetProperty("ImageTags", out var imageTagsElement))
+                if (importedImageTags != null)
                 {
-                    var importedImageTags = JsonSerializer.Deserialize<List<ImageTag>>(imageTagsElement.GetRawText()) ?? new List<ImageTag>();
                     foreach (var imageTag in importedImageTags)
                     {
                         // Associations are matched by hash plus TagId. One whose TagId has no tag

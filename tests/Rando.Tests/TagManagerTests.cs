@@ -96,15 +96,21 @@ public class TagManagerTests
     }
 
     [Fact]
-    public void ImportOfFileThatIsNotJsonThrowsAndLeavesTags()
+    public void ImportOfFileThatIsNotJsonOrHasListsOfWrongShapeThrowsAndLeavesTags()
     {
-        _tags.CreateTag("beach");
+        var beach = _tags.CreateTag("beach");
+        _tags.AssignTagToImage("/pics/a.jpg", beach);
         var file = Path.GetTempFileName();
-        File.WriteAllText(file, "not json");
 
-        Assert.Throws<Exception>(() => _tags.ImportTags(file));
+        foreach (var text in new[] { "not json", "{\"Tags\": [], \"ImageTags\": {\"TagId\": 1}}" })
+        {
+            File.WriteAllText(file, text);
 
-        Assert.Equal(new[] { "beach" }, _tags.Tags.Select(t => t.Name));
+            Assert.Throws<Exception>(() => _tags.ImportTags(file));
+
+            Assert.Equal(new[] { "beach" }, _tags.Tags.Select(t => t.Name));
+            Assert.Equal(new[] { "/pics/a.jpg" }, _tags.GetImagePathsForTag(beach));
+        }
     }
 
     [Fact]
