@@ -67,7 +67,8 @@ namespace Rando.Services
 
         /// <summary>
         /// A missing file or any read or parse error leaves Tags empty; errors go only to debug
-        /// output.
+        /// output. A file that does not parse is copied to tags.json.bak first, so the next save
+        /// does not overwrite the only copy of its tags.
         /// </summary>
         private void LoadTags()
         {
@@ -87,6 +88,10 @@ namespace Rando.Services
             catch (Exception ex)
             {
                 System.Diagnostics.Debug.WriteLine($"Error loading tags: {ex.Message}");
+                if (ex is JsonException)
+                {
+                    File.Copy(_tagsFile, _tagsFile + ".bak", true);
+                }
             }
         }
 
@@ -104,6 +109,11 @@ namespace Rando.Services
             catch (Exception ex)
             {
                 System.Diagnostics.Debug.WriteLine($"Error loading image tags: {ex.Message}");
+                // As with the tags, a file that does not parse is kept as imageTags.json.bak.
+                if (ex is JsonException)
+                {
+                    File.Copy(_imageTagsFile, _imageTagsFile + ".bak", true);
+                }
             }
         }
 

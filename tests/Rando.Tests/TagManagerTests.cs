@@ -114,6 +114,23 @@ public class TagManagerTests
     }
 
     [Fact]
+    public void FilesThatDoNotParseAtStartAreKeptAsideBeforeTheNextSave()
+    {
+        var cutOff = "[{\"Name\": \"beach\"";
+        foreach (var name in new[] { "tags.json", "imageTags.json" })
+        {
+            File.WriteAllText(Path.Combine(DataFolder, name), cutOff);
+        }
+        // A fresh start, as the program's first use of TagManager.Instance makes.
+        var started = (TagManager)Activator.CreateInstance(typeof(TagManager), nonPublic: true)!;
+
+        started.AssignTagToImage("/pics/a.jpg", started.CreateTag("later"));
+
+        Assert.Equal(cutOff, File.ReadAllText(Path.Combine(DataFolder, "tags.json.bak")));
+        Assert.Equal(cutOff, File.ReadAllText(Path.Combine(DataFolder, "imageTags.json.bak")));
+    }
+
+    [Fact]
     public void DeleteAllClearsTagsAndAssignments()
     {
         var beach = _tags.CreateTag("beach");
