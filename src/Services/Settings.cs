@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Configuration;
+using System.IO;
 using System.Runtime.CompilerServices;
 using System.Windows;
 
@@ -208,6 +209,23 @@ namespace Rando.Services
         #region Methods
 
         /// <summary>
+        /// The settings live in the per-user Rando folder beside the tags, as the install folder
+        /// that holds the executable is often read-only.
+        /// </summary>
+        private static readonly string ConfigPath = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Rando", "settings.config");
+
+        /// <summary>
+        /// Opens the settings file, creating its folder so that a save can write it.
+        /// </summary>
+        public static Configuration OpenConfiguration()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(ConfigPath)!);
+            return ConfigurationManager.OpenMappedExeConfiguration(
+                new ExeConfigurationFileMap { ExeConfigFilename = ConfigPath }, ConfigurationUserLevel.None);
+        }
+
+        /// <summary>
         /// Fields are assigned directly rather than through the properties, so loading raises no
         /// change events and triggers no Save. A missing or unparseable key leaves that field at
         /// its initializer default.
@@ -216,37 +234,37 @@ namespace Rando.Services
         {
             try
             {
-                var appSettings = ConfigurationManager.AppSettings;
+                var appSettings = OpenConfiguration().AppSettings.Settings;
 
-                if (double.TryParse(appSettings["ThumbnailSize"], out double thumbSize))
+                if (double.TryParse(appSettings["ThumbnailSize"]?.Value, out double thumbSize))
                     _thumbnailSize = thumbSize;
 
-                if (int.TryParse(appSettings["ImageCount"], out int imgCount))
+                if (int.TryParse(appSettings["ImageCount"]?.Value, out int imgCount))
                     _imageCount = imgCount;
 
-                if (double.TryParse(appSettings["WindowLeft"], out double left))
+                if (double.TryParse(appSettings["WindowLeft"]?.Value, out double left))
                     _windowLeft = left;
 
-                if (double.TryParse(appSettings["WindowTop"], out double top))
+                if (double.TryParse(appSettings["WindowTop"]?.Value, out double top))
                     _windowTop = top;
 
-                if (double.TryParse(appSettings["WindowWidth"], out double width))
+                if (double.TryParse(appSettings["WindowWidth"]?.Value, out double width))
                     _windowWidth = width;
 
-                if (double.TryParse(appSettings["WindowHeight"], out double height))
+                if (double.TryParse(appSettings["WindowHeight"]?.Value, out double height))
                     _windowHeight = height;
 
-                if (bool.TryParse(appSettings["HideOnClose"], out bool hideOnClose))
+                if (bool.TryParse(appSettings["HideOnClose"]?.Value, out bool hideOnClose))
                     _hideOnClose = hideOnClose;
 
                 // Assigned without parsing, so a missing key gives null. Save writes null as an
                 // empty string, so after a restart this reads back as empty rather than null.
-                _lastSelectedFolder = appSettings["LastSelectedFolder"];
+                _lastSelectedFolder = appSettings["LastSelectedFolder"]?.Value;
 
-                if (bool.TryParse(appSettings["RememberLastFolder"], out bool remember))
+                if (bool.TryParse(appSettings["RememberLastFolder"]?.Value, out bool remember))
                     _rememberLastFolder = remember;
 
-                if (bool.TryParse(appSettings["AutoLoadOnStartup"], out bool autoLoad))
+                if (bool.TryParse(appSettings["AutoLoadOnStartup"]?.Value, out bool autoLoad))
                     _autoLoadOnStartup = autoLoad;
             }
             catch
@@ -256,15 +274,14 @@ namespace Rando.Services
         }
 
         /// <summary>
-        /// Rewrites every key on each change, so one setter call persists the whole set. Targets
-        /// the shared executable config file, not a per-user one. Any failure is swallowed, leaving
-        /// the in-memory value changed but unsaved.
+        /// Rewrites every key on each change, so one setter call persists the whole set. Any failure
+        /// is swallowed, leaving the in-memory value changed but unsaved.
         /// </summary>
         private void Save()
         {
             try
             {
-                var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+                var config = OpenConfiguration();
 
                 SetAppSetting(config, "ThumbnailSize", _thumbnailSize.ToString());
                 SetAppSetting(config, "ImageCount", _imageCount.ToString());
@@ -277,10 +294,8 @@ namespace Rando.Services
                 SetAppSetting(config, "RememberLastFolder", _rememberLastFolder.ToString());
                 SetAppSetting(config, "AutoLoadOnStartup", _autoLoadOnStartup.ToString());
 
-                // Modified mode writes only changed entries. RefreshSection drops the cached
-                // section so later AppSettings reads see the new values.
+                // Modified mode writes only changed entries.
                 config.Save(ConfigurationSaveMode.Modified);
-                ConfigurationManager.RefreshSection("appSettings");
             }
             catch
             {

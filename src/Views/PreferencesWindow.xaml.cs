@@ -51,7 +51,7 @@ public partial class PreferencesWindow : Window, INotifyPropertyChanged
 
     private void LoadSettings()
     {
-        var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+        var config = Services.Settings.OpenConfiguration();
         
         // Load general settings
         var settings = Services.Settings.Instance;
@@ -237,7 +237,7 @@ public partial class PreferencesWindow : Window, INotifyPropertyChanged
 
     private void SaveSettings()
     {
-        var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+        var config = Services.Settings.OpenConfiguration();
         var settings = Services.Settings.Instance;
         
         // Save general settings
@@ -262,9 +262,6 @@ public partial class PreferencesWindow : Window, INotifyPropertyChanged
         config.AppSettings.Settings.Add("SendUsageStats", (UsageStatsCheckBox.IsChecked?.ToString() ?? "false"));
         
         config.Save(ConfigurationSaveMode.Modified);
-        // The cached appSettings section is dropped so later reads through ConfigurationManager
-        // see the values just saved.
-        ConfigurationManager.RefreshSection("appSettings");
 
         // Save SlideshowSettings
         if (ScalingCombo.SelectedItem is ComboBoxItem scalingItem)
