@@ -237,7 +237,6 @@ public partial class PreferencesWindow : Window, INotifyPropertyChanged
 
     private void SaveSettings()
     {
-        var config = Services.Settings.OpenConfiguration();
         var settings = Services.Settings.Instance;
         
         // Save general settings
@@ -246,6 +245,10 @@ public partial class PreferencesWindow : Window, INotifyPropertyChanged
         settings.AutoLoadOnStartup = AutoLoadOnStartupCheckBox.IsChecked ?? false;
         // The thumbnail tiles take their size from here.
         settings.ThumbnailSize = ThumbnailSizeSlider.Value;
+        
+        // Opened after the setters above have saved the same file; saving a configuration that
+        // was changed on disk since it was opened throws.
+        var config = Services.Settings.OpenConfiguration();
         
         // Add on a key that already exists appends the new value to the old one, comma-separated,
         // so the key is removed first. Remove is a no-op when the key is absent, e.g. on first
