@@ -78,15 +78,16 @@ public partial class MainWindow : Window
         Width = _settings.WindowWidth;
         Height = _settings.WindowHeight;
         
-        // Ensure window is visible on a screen
-        if (Left < 0 || Left + Width > SystemParameters.VirtualScreenWidth)
-            Left = (SystemParameters.VirtualScreenWidth - Width) / 2;
+        // Ensure window is visible on a screen; the virtual screen starts left of or above 0 when a
+        // monitor stands there.
+        if (Left < SystemParameters.VirtualScreenLeft || Left + Width > SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth)
+            Left = SystemParameters.VirtualScreenLeft + (SystemParameters.VirtualScreenWidth - Width) / 2;
         
         // Each axis is checked on its own; a window that is too far off-screen horizontally is
-        // recentred only horizontally. If the stored width exceeds the virtual screen, the result
-        // is a negative Left.
-        if (Top < 0 || Top + Height > SystemParameters.VirtualScreenHeight)
-            Top = (SystemParameters.VirtualScreenHeight - Height) / 2;
+        // recentred only horizontally. If the stored width exceeds the virtual screen, the window
+        // starts left of the virtual screen.
+        if (Top < SystemParameters.VirtualScreenTop || Top + Height > SystemParameters.VirtualScreenTop + SystemParameters.VirtualScreenHeight)
+            Top = SystemParameters.VirtualScreenTop + (SystemParameters.VirtualScreenHeight - Height) / 2;
     }
 
     protected override void OnLocationChanged(EventArgs e)
