@@ -182,7 +182,8 @@ public partial class PreferencesWindow : Window, INotifyPropertyChanged
         if (MessageBox.Show("Reset all keyboard shortcuts to their default values?",
             "Reset Shortcuts", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
         {
-            SlideshowSettings.ResetToDefaults();
+            // Only the shortcuts: the other slideshow settings keep their values.
+            SlideshowSettings.KeyBindings = new SlideshowSettings().KeyBindings;
             LoadKeyBindings();
         }
     }
