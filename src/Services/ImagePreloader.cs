@@ -148,7 +148,7 @@ namespace Rando.Services
         /// </summary>
         private void CleanupCache(ImageItem[] images, int currentIndex)
         {
-            var indicesToKeep = new HashSet<string>();
+            var pathsToKeep = new HashSet<string>();
             
             // Keep a few images before and after current position
             for (int i = -2; i <= _preloadCount + 1; i++)
@@ -157,7 +157,7 @@ namespace Rando.Services
                 // at least minus Length.
                 var index = (currentIndex + i + images.Length) % images.Length;
                 if (index >= 0 && index < images.Length)
-                    indicesToKeep.Add(images[index].FilePath);
+                    pathsToKeep.Add(images[index].FilePath);
             }
 
             // Remove cached images that should not be kept
@@ -166,7 +166,7 @@ namespace Rando.Services
             // enumerating.
             foreach (var key in _imageCache.Keys)
             {
-                if (!indicesToKeep.Contains(key))
+                if (!pathsToKeep.Contains(key))
                     keysToRemove.Add(key);
             }
 
