@@ -150,8 +150,7 @@ namespace Rando.Views
             try
             {
                 // An unparsable hex opens the picker at blue instead.
-                var currentColor = ColorTranslator.FromHtml(_tagColorHex);
-                colorDialog.Color = currentColor;
+                colorDialog.Color = ColorTranslator.FromHtml(_tagColorHex);
             }
             catch
             {
