@@ -19,7 +19,7 @@ namespace Rando.Services
         /// </summary>
         public Task<BitmapSource?> GetThumbnailAsync(ImageItem imageItem, double size)
         {
-            var key = (imageItem.FilePath, (int)size);
+            var key = (imageItem.FilePath, Size: (int)size);
             if (_thumbnails.TryGetValue(key, out var cached))
                 return Task.FromResult<BitmapSource?>(cached);
 
@@ -33,7 +33,7 @@ namespace Rando.Services
                     bitmap.CacheOption = BitmapCacheOption.OnLoad;
                     bitmap.CreateOptions = BitmapCreateOptions.IgnoreColorProfile;
                     // Decoding at the tile's width keeps only thumbnail-sized pixels in memory.
-                    bitmap.DecodePixelWidth = key.Item2;
+                    bitmap.DecodePixelWidth = key.Size;
                     bitmap.EndInit();
                     bitmap.Freeze();
 
